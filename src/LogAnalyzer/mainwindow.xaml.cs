@@ -220,6 +220,7 @@ namespace LogAnalyzer
             AppWindow.FollowTextBox.Text = "";
             g.followcopystring = "";
             ReadIniFile();
+            StartGifAnim();
             AppWindow.animatedgif.Visibility = Visibility.Hidden;
             Assembly assembly = Assembly.GetExecutingAssembly();
             FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
