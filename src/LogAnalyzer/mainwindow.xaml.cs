@@ -52,6 +52,7 @@ namespace LogAnalyzer
             public static string inisettingsfile = "loganalyzer.ini";
             public static string loganalyzertimestring;
             public static string lastline2;
+            public static long readposition = 0;
             public static string followcopystring = "";
             public static int followcounter = 0;
             public static int totalfollowvalue = 0;
@@ -61,8 +62,7 @@ namespace LogAnalyzer
 
 
         /// <summary>
-        /// These names are tried in order by Gainskill's fallback search, so a name listed earlier
-        /// that is contained in a later one takes precedence.
+        /// The names that Gainskill's fallback search looks for; the longest one found wins.
         /// </summary>
         public static string[] skillnamn = new string[] {
 			"Agility", "Health", "Intelligence", "Psyche", "Stamina", "Strength",
@@ -333,6 +333,8 @@ namespace LogAnalyzer
                     Outbuf("The FileSystemWatcher has detected an error");
                 };
                 fileSystemWatcher.IncludeSubdirectories = false;
+                // Lines already in the log are skipped; Readlastline reads on from its end.
+                g.readposition = new FileInfo(g.logpath + "\\" + g.logfile).Length;
                 fileSystemWatcher.EnableRaisingEvents = true;
                 // A larger buffer lowers the chance that bursts of writes overflow it. An overflow
                 // raises the Error handler above.
@@ -474,16 +476,19 @@ namespace LogAnalyzer
 
                 if (minedvalue.Length != 0)
                 {
-                    // Only whole-number values convert here. The regex captures the text between
-                    // "a value of" and "PED". If both patterns match, both amounts are added to
-                    // the followed player's total.
-                    foundintmined = Convert.ToInt32(minedvalue);
+                    // The regex captures the text between "a value of" and "PED". It is read as a
+                    // number with the invariant culture and rounded to whole PED; text that is not
+                    // a number counts as 0. If both patterns match, both amounts are added to the
+                    // followed player's total.
+                    double.TryParse(minedvalue, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out double minedamount);
+                    foundintmined = Convert.ToInt32(minedamount);
                 }
                 else foundintmined = 0;
 
                 if (constrvalue.Length != 0)
                 {
-                    foundintworthy = Convert.ToInt32(constrvalue);
+                    double.TryParse(constrvalue, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out double constramount);
+                    foundintworthy = Convert.ToInt32(constramount);
                 }
                 else foundintworthy = 0;
 
@@ -541,15 +546,18 @@ namespace LogAnalyzer
                     string minedvalue = matchlooavalue.Groups[1].Value;
                     string constrvalue = matchconstrvalue.Groups[1].Value;
 
+                    // The amounts are read as in the follow step above.
                     if (minedvalue.Length != 0)
                     {
-                        foundintlooting = Convert.ToInt32(minedvalue);
+                        double.TryParse(minedvalue, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out double lootamount);
+                        foundintlooting = Convert.ToInt32(lootamount);
                     }
                     else foundintlooting = 0;
 
                     if (constrvalue.Length != 0)
                     {
-                        foundintcraftworthy = Convert.ToInt32(constrvalue);
+                        double.TryParse(constrvalue, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out double craftamount);
+                        foundintcraftworthy = Convert.ToInt32(craftamount);
                     }
                     else foundintcraftworthy = 0;
 
@@ -578,52 +586,38 @@ namespace LogAnalyzer
         }
 
         /// <summary>
-        /// Runs on the watcher's thread each time the log's last-write time changes. It reads only
-        /// the tail of the file and processes the final complete line.
+        /// Runs on the watcher's thread each time the log's last-write time changes. It reads every
+        /// line added since the previous read and processes each in turn.
         /// </summary>
         public static void Readlastline(string Path, string File)
         {
-            string lastline = "";
-
             FileStream fileStream = new FileStream(Path + "\\" + File,
                                                  FileMode.Open,
                                                  FileAccess.Read,
                                                  FileShare.ReadWrite);
             StreamReader streamReader = new StreamReader(fileStream, Encoding.UTF8);
-            try
+            // Reading starts where the previous read ended. A file that got shorter was started
+            // anew, so it is read from the beginning.
+            if (g.readposition > streamReader.BaseStream.Length)
             {
-                // Starts 300 bytes before the end so the last line can be found without reading
-                // the whole log. If the file is shorter than that, the seek to a negative offset
-                // throws. The error is logged and reading starts from the beginning.
-                streamReader.BaseStream.Seek(streamReader.BaseStream.Length - 300, SeekOrigin.Begin);
+                g.readposition = 0;
             }
-            catch (Exception errormessage)
-            {
-                Errorlog(errormessage.ToString());
-            }
+            streamReader.BaseStream.Seek(g.readposition, SeekOrigin.Begin);
             string lastfourbytes = "";
-            // Every line in the tail is read, but only the one after which Peek reports end of
-            // stream is kept, which is the last line. The first line read may be cut in the
-            // middle; that does no harm as long as the last line fits in 300 bytes.
             while (!streamReader.EndOfStream)
             {
                  lastfourbytes = streamReader.ReadLine();
-                    
-                if (streamReader.Peek() == -1)
-                {
-           
-                    lastline = lastfourbytes;
-                }
-            }
-            streamReader.Dispose();
 
-            //copies last string in stream
-            if (!lastline.Equals(g.lastline2))
-            {
-                string filteredstring = FilterString(lastline);
-                FindMatch(filteredstring);
+                // A line equal to the one before it is skipped.
+                if (!lastfourbytes.Equals(g.lastline2))
+                {
+                    string filteredstring = FilterString(lastfourbytes);
+                    FindMatch(filteredstring);
+                }
+                g.lastline2 = lastfourbytes;
             }
-            g.lastline2 = lastline;
+            g.readposition = streamReader.BaseStream.Position;
+            streamReader.Dispose();
         }
 
        
@@ -754,18 +748,14 @@ namespace LogAnalyzer
 
             if (skillname == "default")
             {
-                // The first listed name that appears anywhere in the snippet wins, so list order
-                // matters. For example, "Coloring" comes before "Coloring Methodology" and
-                // "Drilling" comes before "Drilling Expertise", so a line containing the longer
-                // name also contains the shorter one and matches it first.
+                // The longest listed name that appears anywhere in the snippet wins, so a line with
+                // "Drilling Expertise" is not credited to "Drilling", which it also contains.
                 foreach (string value in skillnamn)
                 {
-                    if (snippet.Contains(value))
+                    if (snippet.Contains(value) && (skillname == "default" || value.Length > skillname.Length))
                     {
                         skillname = value;
-                        break;
                     }
-                    skillname = "default";
                 }
             }
 
