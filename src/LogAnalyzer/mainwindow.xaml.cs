@@ -51,7 +51,7 @@ namespace LogAnalyzer
             public static string outfollowfile = "Followoutfile.txt";
             public static string inisettingsfile = "loganalyzer.ini";
             public static string loganalyzertimestring;
-            public static string lastline2;
+            public static string lastline;
             public static long readposition = 0;
             public static string followcopystring = "";
             public static int followcounter = 0;
@@ -432,11 +432,11 @@ namespace LogAnalyzer
 
         public void StartGifAnim()
         {
-            BitmapImage bi3 = new BitmapImage();
-            bi3.BeginInit();
-            bi3.UriSource = new Uri("pack://application:,,,/patching.gif");
-            bi3.EndInit();
-            animatedgif.Source = bi3;
+            BitmapImage gifimage = new BitmapImage();
+            gifimage.BeginInit();
+            gifimage.UriSource = new Uri("pack://application:,,,/patching.gif");
+            gifimage.EndInit();
+            animatedgif.Source = gifimage;
         }
 
         public static void ChangeButtonState(string startbuttonstate, bool startbuttontogglestate, bool stopbuttontogglestate)
@@ -467,11 +467,11 @@ namespace LogAnalyzer
             {
                 int foundintmined = 0; int foundintworthy = 0;
                 /* Sökt regex i vår meddelanderad och sparat som value i match */
-                Match matchlooavalue = Regex.Match(findstring, lootvalueregex);
+                Match matchlootvalue = Regex.Match(findstring, lootvalueregex);
                 Match matchconstrvalue = Regex.Match(findstring, constrvalueregex);
 
                 //Sparat som value i string
-                string minedvalue = matchlooavalue.Groups[1].Value;
+                string minedvalue = matchlootvalue.Groups[1].Value;
                 string constrvalue = matchconstrvalue.Groups[1].Value;
 
                 if (minedvalue.Length != 0)
@@ -524,7 +524,7 @@ namespace LogAnalyzer
                     int foundintlooting = 0; int foundintcraftworthy = 0;
                     Outbuf("Swirled (" + g.teamorava + ")");
                     g.swirls += 1;
-                    Match matchlooavalue = Regex.Match(findstring, lootvalueregex);
+                    Match matchlootvalue = Regex.Match(findstring, lootvalueregex);
                     Match matchconstrvalue = Regex.Match(findstring, constrvalueregex);
                     Match matchactivity = Regex.Match(findstring, activitynameregex);
                     Match matchactivitycraft = Regex.Match(findstring, activitynameregexcraft);
@@ -535,15 +535,15 @@ namespace LogAnalyzer
                     // and the craft name, the longer one is kept; on a loot line the craft match
                     // is empty.
                     string activitystring = Regex.Replace(matchactivity.Groups[1].Value, @"[^a-zA-Z]", "_");
-                    string activitystring2 = Regex.Replace(matchactivitycraft.Groups[1].Value, @"[^a-zA-Z]", "_");
-                    if (activitystring2.Length > activitystring.Length)
+                    string craftactivitystring = Regex.Replace(matchactivitycraft.Groups[1].Value, @"[^a-zA-Z]", "_");
+                    if (craftactivitystring.Length > activitystring.Length)
                     {
-                        activitystring = activitystring2;
+                        activitystring = craftactivitystring;
                     }
                     Outbuf("Activity: " + activitystring);
 
                     //Sparat som value i string
-                    string minedvalue = matchlooavalue.Groups[1].Value;
+                    string minedvalue = matchlootvalue.Groups[1].Value;
                     string constrvalue = matchconstrvalue.Groups[1].Value;
 
                     // The amounts are read as in the follow step above.
@@ -603,18 +603,18 @@ namespace LogAnalyzer
                 g.readposition = 0;
             }
             streamReader.BaseStream.Seek(g.readposition, SeekOrigin.Begin);
-            string lastfourbytes = "";
+            string logline = "";
             while (!streamReader.EndOfStream)
             {
-                 lastfourbytes = streamReader.ReadLine();
+                 logline = streamReader.ReadLine();
 
                 // A line equal to the one before it is skipped.
-                if (!lastfourbytes.Equals(g.lastline2))
+                if (!logline.Equals(g.lastline))
                 {
-                    string filteredstring = FilterString(lastfourbytes);
+                    string filteredstring = FilterString(logline);
                     FindMatch(filteredstring);
                 }
-                g.lastline2 = lastfourbytes;
+                g.lastline = logline;
             }
             g.readposition = streamReader.BaseStream.Position;
             streamReader.Dispose();
@@ -706,7 +706,7 @@ namespace LogAnalyzer
             // the first "You" in the line. For "You have gained 0.0389 Quickness" the value is
             // 0.0389.
             string pattern = @"[-+]?([0-9]*\.[0-9]+|[0-9]+)";
-            string column = @"experience in your (.*?) skill";
+            string skillnameregex = @"experience in your (.*?) skill";
             string skillname = "default";
             double sVal = 0;
             string snippet = "";
@@ -740,10 +740,10 @@ namespace LogAnalyzer
 
             // Lines that name the skill as "experience in your X skill" give the name directly.
             // Other lines fall back to searching the list of known names.
-            Match columnmatch = System.Text.RegularExpressions.Regex.Match(lastlinecopy, column);
-            if (columnmatch.Success)
+            Match skillnamematch = System.Text.RegularExpressions.Regex.Match(lastlinecopy, skillnameregex);
+            if (skillnamematch.Success)
             {
-                skillname = columnmatch.Groups[1].Value;
+                skillname = skillnamematch.Groups[1].Value;
             }
 
             if (skillname == "default")
@@ -1673,22 +1673,22 @@ namespace LogAnalyzer
         /// </summary>
         public static  void OutFollowShare()
         {
-            double totalvalue2 = g.totalpedvalue;
+            double totalvalue = g.totalpedvalue;
             double followvalue = g.totalfollowvalue;
-            int sharedvalue2 = 0;
-            if (totalvalue2 > 0 && followvalue > 0) {
-                double sharedvalue = totalvalue2 / followvalue;
+            int sharedpercent = 0;
+            if (totalvalue > 0 && followvalue > 0) {
+                double sharedvalue = totalvalue / followvalue;
                 double large = sharedvalue * 100;
-                sharedvalue2 = Convert.ToInt32(large);
+                sharedpercent = Convert.ToInt32(large);
                 // The percentage is also echoed to the main box as a bare number.
-                Outbuf(sharedvalue2.ToString());
+                Outbuf(sharedpercent.ToString());
             }
 
             try
             {
                 AppWindow.textbox_followshare.Dispatcher.Invoke(() =>
                 {
-                    AppWindow.textbox_followshare.Text = sharedvalue2.ToString() + "%";
+                    AppWindow.textbox_followshare.Text = sharedpercent.ToString() + "%";
                 });
             }
             catch (Exception errormessage)
