@@ -167,7 +167,6 @@ namespace LogAnalyzer
             string rtbText = new TextRange(MainWindow.AppWindow.FollowBox.Document.ContentStart,
             MainWindow.AppWindow.FollowBox.Document.ContentEnd).Text;
             StringBuilder basestr = new StringBuilder();
-            basestr.Clear();
             basestr.AppendLine("Following: (" + g.followcopystring + ")");
             basestr.Append(rtbText);
             basestr.AppendLine("Follow value: " + g.totalfollowvalue + " PED");
@@ -319,7 +318,7 @@ namespace LogAnalyzer
 
             if (status && !fileSystemWatcher.EnableRaisingEvents)
             {
-                fileSystemWatcher.Path = MainWindow.g.logpath;
+                fileSystemWatcher.Path = g.logpath;
                 fileSystemWatcher.Filter = g.logfile;
                 // Only LastWrite changes raise Changed. Events arrive on a thread-pool thread,
                 // which is why all the output methods go through the Dispatcher.
@@ -463,7 +462,7 @@ namespace LogAnalyzer
 
             // The length check is needed because every string Contains(""); without it, an empty
             // follow name would count every log line as the followed player's.
-            if (findstring.Contains(MainWindow.g.followcopystring) && MainWindow.g.followcopystring.Length != 0)
+            if (findstring.Contains(g.followcopystring) && g.followcopystring.Length != 0)
             {
                 int foundintmined = 0; int foundintworthy = 0;
                 /* Sökt regex i vår meddelanderad och sparat som value i match */
@@ -722,7 +721,7 @@ namespace LogAnalyzer
                 Errorlog(errormessage.ToString());
             }
 
-            Match valuematch = System.Text.RegularExpressions.Regex.Match(snippet, pattern);
+            Match valuematch = Regex.Match(snippet, pattern);
             if (valuematch.Success)
             {
                 try
@@ -740,7 +739,7 @@ namespace LogAnalyzer
 
             // Lines that name the skill as "experience in your X skill" give the name directly.
             // Other lines fall back to searching the list of known names.
-            Match skillnamematch = System.Text.RegularExpressions.Regex.Match(lastlinecopy, skillnameregex);
+            Match skillnamematch = Regex.Match(lastlinecopy, skillnameregex);
             if (skillnamematch.Success)
             {
                 skillname = skillnamematch.Groups[1].Value;
@@ -1454,7 +1453,6 @@ namespace LogAnalyzer
         public static void SortandShowSkills()
         {
             g.skillswritten += 1;
-            SkillClass skillclass = new SkillClass();
             double totalpoints = 0;
             int numberoflines = 0; int maxlines = 28;
             // The list is refilled from scratch on every call, so a key from an earlier call never
@@ -1466,17 +1464,16 @@ namespace LogAnalyzer
                 AppWindow.Skillbox.Dispatcher.Invoke(() =>
                 {
                     AppWindow.Skillbox.Document.Blocks.Clear();
-                    foreach (PropertyInfo prop in skillclass.GetType().GetProperties())
+                    foreach (PropertyInfo prop in typeof(SkillClass).GetProperties())
                     {
-                        // The properties are read with an unrelated object as the target, which
-                        // only works because they are static (Gainskill writes them with a null
-                        // target), so the target is ignored. Keys are property names with
-                        // underscores turned into spaces, e.g. "Beauty_Sense" becomes "Beauty
-                        // Sense". A property named without underscores, such as PowerFist, keeps
-                        // that spelling here. Two properties that mapped to the same key would
-                        // make Add throw, and the catch below would log it.
-                        sortedskilllist.Add(prop.Name.Replace("_", " "), Convert.ToDouble(prop.GetValue(Assembly.GetExecutingAssembly(), null)));
-                        totalpoints += Convert.ToDouble(prop.GetValue(Assembly.GetExecutingAssembly(), null));
+                        // The properties are static, so they are read with a null target, as
+                        // Gainskill writes them. Keys are property names with underscores turned
+                        // into spaces, e.g. "Beauty_Sense" becomes "Beauty Sense". A property
+                        // named without underscores, such as PowerFist, keeps that spelling here.
+                        // Two properties that mapped to the same key would make Add throw, and the
+                        // catch below would log it.
+                        sortedskilllist.Add(prop.Name.Replace("_", " "), Convert.ToDouble(prop.GetValue(null)));
+                        totalpoints += Convert.ToDouble(prop.GetValue(null));
                     }
 
                     // The SortedList keeps keys alphabetical. This query re-sorts by value,
@@ -1677,9 +1674,7 @@ namespace LogAnalyzer
             double followvalue = g.totalfollowvalue;
             int sharedpercent = 0;
             if (totalvalue > 0 && followvalue > 0) {
-                double sharedvalue = totalvalue / followvalue;
-                double large = sharedvalue * 100;
-                sharedpercent = Convert.ToInt32(large);
+                sharedpercent = Convert.ToInt32(totalvalue / followvalue * 100);
                 // The percentage is also echoed to the main box as a bare number.
                 Outbuf(sharedpercent.ToString());
             }
